@@ -95,7 +95,7 @@ while ((line = Console.ReadLine()) != null)
                 break;
         }
     }
-    catch (FormatException)
+    catch (Exception error) when (error is FormatException or OverflowException)
     {
         Console.WriteLine($"'{line}': that value does not fit the setting");
     }

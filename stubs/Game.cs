@@ -204,14 +204,16 @@ public class InventoryGui : MonoBehaviour
         container.SetInUse(true);
     }
 
+    /// <summary>Closes the window and the container, not through CloseContainer.</summary>
     public void Hide()
     {
         m_visible = false;
-        if (m_currentContainer) m_currentContainer.SetInUse(false);
-        m_currentContainer = null;
+        Close();
     }
 
-    public void CloseContainer()
+    public void CloseContainer() => Close();
+
+    void Close()
     {
         if (m_currentContainer) m_currentContainer.SetInUse(false);
         m_currentContainer = null;
