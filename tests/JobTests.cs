@@ -43,7 +43,7 @@ public class JobTests
     }
 
     Inventory Carried => world.Player.GetInventory();
-    Transform Tile => world.Gui.m_player.Find("PocketObliterator");
+    static Transform Tile => ObliteratorButton.Tile;
     Collider[] Strikes => Object.FindObjectsOfType<Collider>();
 
     void Set(string key, string value) => Plugin.Config.Entries[key].SetSerializedValue(value);
